@@ -273,7 +273,7 @@ internal partial class Module1
 			object lockObject = new object();
 			// The lock object is created only on the first reference, and the count restarts at 0,
 			// so the first call leaves ja at 1.
-			iz = 0;
+			iz = null;
 			biq(lockObject);
 			ja = 0;
 		}
