@@ -45,7 +45,7 @@ internal partial class Module1
 		Wnds[hWnd].Obj = 0;
 	}
 
-	internal static int GetDlgItem(int hDlg, int id) => Wnds.FindIndex(1, r => r.Parent == hDlg && r.Id == id && !r.Dead) is int h && h > 0 ? h : 0;
+	internal static int GetDlgItem(int hDlg, int id) => Math.Max(0, Wnds.FindIndex(1, r => r.Parent == hDlg && r.Id == id && !r.Dead));
 
 	internal static string GetWindowText(int hWnd) => Wnds[hWnd].Text;
 
@@ -97,9 +97,14 @@ internal partial class Module1
 
 	internal static unsafe int SendMessageW(int hWnd, uint msg, uint wParam, char* lParam)
 	{
+		// CB_ADDSTRING adds an entry and returns its index; anything else is WM_SETTEXT.
 		Row r = Wnds[hWnd];
-		if (msg == 323u) r.Items.Add((new string(lParam), 0));
-		else r.Text = new string(lParam);
+		if (msg != 323u)
+		{
+			r.Text = new string(lParam);
+			return 1;
+		}
+		r.Items.Add((new string(lParam), 0));
 		return r.Items.Count - 1;
 	}
 

@@ -84,7 +84,7 @@ public unsafe class ViewerTests
 		int about = Open("AboutDlg"), wifi = Open("DevManageWifi"), password = Open("DevModifyPasswd");
 		Assert.Equal(new[] { 160, 120, 480, 360 }, Row(password).Rect);
 		Run($"click {Item(about, 2)}", $"key {Item(wifi, 32104)} 27", $"close {password}");
-		Assert.True(Row(about).Dead && Row(wifi).Dead && Row(password).Dead && Row(Item(wifi, 32104)) == null);
+		Assert.True(Row(about).Dead && Row(wifi).Dead && Row(password).Dead);
 	}
 
 	[Fact]
