@@ -21,12 +21,15 @@ internal partial class Module1
 	internal static uint iw, __exit_list_size_app_domain;
 	internal static unsafe CSysSettings* g_SysSettings;
 
+	// The current domain is the default one.
 	internal static bool bhk() => AppDomain.CurrentDomain.IsDefaultAppDomain();
 
 	internal static bool bhl() => IsSafeForManagedCode();
 
+	// Runs DoNothing in the default domain, the only one this runtime has.
 	internal static unsafe void bhn() => DoNothing(null);
 
+	// The start-up steps, each storing its failure text first.
 	internal static unsafe void bib(LanguageSupport* pThis)
 	{
 		ResetEnteredCount();
@@ -98,8 +101,10 @@ internal partial class Module1
 
 	static void InitializePerAppDomain() => _initatexit_app_domain();
 
+	// The last domain is gone: native clean-up.
 	internal static unsafe void bie() => CleanupNative(null);
 
+	// The lock object's handle: allocate, target, free.
 	internal static unsafe void biq(object lockObject) => iz = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(lockObject));
 
 	internal static unsafe object bir() => iz == null ? null : GCHandle.FromIntPtr((IntPtr)iz).Target;
@@ -110,6 +115,7 @@ internal partial class Module1
 		iz = null;
 	}
 
+	// Registers the unload handler.
 	internal static void cxc(EventHandler handler)
 	{
 		AppDomain.CurrentDomain.DomainUnload += handler;
@@ -120,6 +126,7 @@ internal partial class Module1
 
 	internal static void cxb(Exception inner, Exception nested) => throw new ModuleLoadException("The C++ module failed to clean up after a failed load.\n", inner, nested);
 
+	// Appends f, encoded, to the process exit list; 0 on success.
 	internal static unsafe int _atexit_m(delegate*<void> f)
 	{
 		bool locked = EnterLock();
@@ -156,6 +163,7 @@ internal partial class Module1
 		ReleaseLockRef();
 	}
 
+	// Destructor of g_SysSettings, run from the exit list.
 	internal static unsafe void bqk()
 	{
 		OperatorDelete(g_SysSettings);

@@ -205,9 +205,9 @@ internal partial class Module1
 	{
 		int h = a.Length > 1 && int.TryParse(a[1], out int n) && n > 0 && n < Wnds.Count ? n : 0;
 		string arg = a.Length > 2 ? string.Join(" ", a, 2, a.Length - 2) : "0";
-		switch (a[0])
+		if (a[0] == "windows") PrintWindows();
+		switch (h == 0 ? "" : a[0])
 		{
-			case "windows": PrintWindows(); return;
 			case "click": PostMessageW(h, 513u, 1u, 0); PostMessageW(h, 514u, 0u, 0); return;
 			case "key": PostMessageW(h, 256u, uint.Parse(arg), 0); return;
 			case "text": SetWindowText(h, arg); Wnds[h].LastMsg = 12; return;
@@ -225,7 +225,7 @@ internal partial class Module1
 				Console.WriteLine(SendMessageW(h, uint.Parse(p[0]), uint.Parse(p[1]), int.Parse(p[2])));
 				return;
 		}
-		if (!CameraCommand(a)) Console.WriteLine("unknown command or window: " + string.Join(" ", a));
+		if (a[0] != "windows" && !CameraCommand(a)) Console.WriteLine("unknown command or window: " + string.Join(" ", a));
 	}
 
 	internal static void PrintWindows()
