@@ -138,7 +138,7 @@ internal partial class Module1
 		CRect rect;
 		WndGetWindowRect((CWnd*)pThis, RectToTagRect(&rect));
 		int width = RectWidth(&rect), height = RectHeight(&rect);
-		SetWindowPos(*(int*)((nint)pThis + 32), (640 - width) / 2, (480 - height) / 2, width, height, 0u);
+		cys((int)pThis, 0, (640 - width) / 2, (480 - height) / 2, width, height, 0u);
 	}
 
 	internal static unsafe int DlgFlashOnInitDialog(CDlgFlash* pThis)
