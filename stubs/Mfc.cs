@@ -45,7 +45,7 @@ internal partial class Module1
 	{
 		DestroyWindow(*(int*)(obj + 32));
 		long destruct = Slot(obj, 6);
-		if (destruct != 0) ((delegate*<int, void>)destruct)(obj);
+		if (destruct != 0) ((delegate*<void*, void>)destruct)((void*)obj);
 		else czo((CDialog*)obj);
 		OperatorDelete((void*)obj);
 	}
@@ -58,7 +58,7 @@ internal partial class Module1
 		long exchange = Slot(obj, 2);
 		try
 		{
-			if (exchange != 0) ((delegate*<int, CDataExchange*, void>)exchange)(obj, (CDataExchange*)dx);
+			if (exchange != 0) ((delegate*<void*, CDataExchange*, void>)exchange)((void*)obj, (CDataExchange*)dx);
 			return true;
 		}
 		catch (OperationCanceledException)
@@ -74,24 +74,24 @@ internal partial class Module1
 		if (getMap == 0) return false;
 		uint code = msg == 273u ? w >> 16 : msg == 78u ? (uint)((int*)l)[2] : 0;
 		uint id = msg == 273u ? w & 0xffff : msg == 78u ? (uint)((int*)l)[1] : 0;
-		for (long* e = (long*)((delegate*<int, AFX_MSGMAP*>)getMap)(obj); e[0] != 0; e += 4)
+		for (long* e = (long*)((delegate*<void*, AFX_MSGMAP*>)getMap)((void*)obj); e[0] != 0; e += 4)
 		{
 			if (e[0] != msg || (uint)e[1] != code || e[2] != id) continue;
-			void* f = (void*)e[3];
+			void* f = (void*)e[3], p = (void*)obj;
 			int r = 0;
 			switch (msg)
 			{
-				case 273u: case 2u: ((delegate*<int, void>)f)(obj); break;
-				case 78u: ((delegate*<int, int, int*, void>)f)(obj, l, &r); break;
-				case 275u: ((delegate*<int, uint, void>)f)(obj, w); break;
-				case 276u: ((delegate*<int, uint, uint, int, void>)f)(obj, w & 0xffff, w >> 16, Wnds[l].Obj); break;
+				case 273u: case 2u: ((delegate*<void*, void>)f)(p); break;
+				case 78u: ((delegate*<void*, tagNMHDR*, int*, void>)f)(p, (tagNMHDR*)l, &r); break;
+				case 275u: ((delegate*<void*, uint, void>)f)(p, w); break;
+				case 276u: ((delegate*<void*, uint, uint, CScrollBar*, void>)f)(p, w & 0xffff, w >> 16, (CScrollBar*)Wnds[l].Obj); break;
 				case 514u:
 					CPoint point;
 					*(int*)&point = l & 0xffff;
 					((int*)&point)[1] = l >> 16;
-					((delegate*<int, uint, CPoint, void>)f)(obj, w, point);
+					((delegate*<void*, uint, CPoint, void>)f)(p, w, point);
 					break;
-				default: r = ((delegate*<int, uint, int, int>)f)(obj, w, l); break;
+				default: r = ((delegate*<void*, uint, int, int>)f)(p, w, l); break;
 			}
 			result = r;
 			return true;
@@ -109,7 +109,7 @@ internal partial class Module1
 		{
 			case 272u:
 				f = Slot(obj, 3);
-				return f != 0 ? ((delegate*<int, int>)f)(obj) : czf((CDialog*)obj);
+				return f != 0 ? ((delegate*<void*, int>)f)((void*)obj) : czf((CDialog*)obj);
 			case 16u:
 				return SendMessageW(hWnd, 273u, 2u, 0);
 			case 273u when w == 1u:
@@ -117,7 +117,7 @@ internal partial class Module1
 				return 0;
 			case 273u when w == 2u:
 				f = Slot(obj, 5);
-				if (f != 0) ((delegate*<int, void>)f)(obj);
+				if (f != 0) ((delegate*<void*, void>)f)((void*)obj);
 				else cxp((CDialog*)obj);
 				return 0;
 		}
@@ -137,7 +137,7 @@ internal partial class Module1
 			int obj = Wnds[h].Obj;
 			if (obj == 0) continue;
 			long f = Slot(obj, 4);
-			if ((f != 0 ? ((delegate*<int, tagMSG*, int>)f)(obj, (tagMSG*)m) : Wnds[h].Class == "#32770" ? cyl((CDialog*)obj, (tagMSG*)m) : 0) != 0) return true;
+			if ((f != 0 ? ((delegate*<void*, tagMSG*, int>)f)((void*)obj, (tagMSG*)m) : Wnds[h].Class == "#32770" ? cyl((CDialog*)obj, (tagMSG*)m) : 0) != 0) return true;
 		}
 		return false;
 	}

@@ -13,7 +13,7 @@ internal partial class Module1
 		internal string Class, Text = "";
 		internal int Id, Parent, Sel = -1, Check, Limit, Style, Max, Paints, LastMsg, Obj;
 		internal bool Shown = true, Dead;
-		internal int[] Rect = new int[4];
+		internal int[] Rect;
 		internal List<(string Text, int Data)> Items = new List<(string, int)>();
 	}
 
