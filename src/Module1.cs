@@ -12,12 +12,10 @@ internal partial class Module1
 	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal unsafe static bool IsSafeForManagedCode()
 	{
-		bool result;
 		// Returns false only inside DllMain for reasons 0 or 1 (process detach or attach) while
 		// __native_vcclrit_reason is unset. Managed code must not run there because the loader
 		// lock is held.
-		result = __native_dllmain_reason == uint.MaxValue || __native_vcclrit_reason != uint.MaxValue || (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u);
-		return result;
+		return __native_dllmain_reason == uint.MaxValue || __native_vcclrit_reason != uint.MaxValue || (__native_dllmain_reason != 1u && __native_dllmain_reason != 0u);
 	}
 
 	/// <summary>
@@ -32,11 +30,9 @@ internal partial class Module1
 	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal unsafe static bool NeedsInitialization()
 	{
-		bool result;
 		// True when bhk() holds and ij is unset, or when bhl() holds, im is unset and native
 		// startup has not begun.
-		result = (bhk() && !ij) || (bhl() && !im && __native_startup_state == __enative_startup_state.__uninitialized);
-		return result;
+		return (bhk() && !ij) || (bhl() && !im && __native_startup_state == __enative_startup_state.__uninitialized);
 	}
 
 	internal unsafe static void ResetEnteredCount()
@@ -260,9 +256,7 @@ internal partial class Module1
 	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal unsafe static bool HasLock()
 	{
-		bool result;
-		result = ((bir() != null) ? 1 : 0) != 0;
-		return result;
+		return bir() != null;
 	}
 
 	[System.Diagnostics.DebuggerStepThrough]
@@ -333,7 +327,7 @@ internal partial class Module1
 	internal unsafe static int _initatexit_m()
 	{
 		int result = 0;
-		if (InitializeLock() == true)
+		if (InitializeLock())
 		{
 			IntPtr buffer = Marshal.AllocHGlobal(128);
 			ix = (delegate*<void>*)_encode_pointer(buffer.ToPointer());
@@ -347,7 +341,7 @@ internal partial class Module1
 	[System.Diagnostics.DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		if (InitializeLock() == true)
+		if (InitializeLock())
 		{
 			IntPtr buffer = Marshal.AllocHGlobal(128);
 			__onexitbegin_app_domain = (delegate*<void>*)_encode_pointer(buffer.ToPointer());
@@ -807,9 +801,7 @@ internal partial class Module1
 	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 	internal unsafe static bool StringsDiffer(be* str1, be* str2)
 	{
-		bool result;
-		result = ((ddi(str1, dcn((bq*)str2)) != 0) ? 1 : 0) != 0;
-		return result;
+		return ddi(str1, dcn((bq*)str2)) != 0;
 	}
 
 	internal unsafe static CRuntimeClass* DlgDevInfoRuntimeClass()
@@ -820,11 +812,11 @@ internal partial class Module1
 	internal unsafe static void DlgDevInfoDoDataExchange(CDlgDevInfo* pThis, CDataExchange* pDX)
 	{
 		DDX_Control(pDX, 239, (CWnd*)((nint)pThis + 116));
-		CDlgDevInfo* nameText = (CDlgDevInfo*)((nint)pThis + 208);
-		DDX_Text(pDX, 215, (be*)nameText);
+		be* nameText = (be*)((nint)pThis + 208);
+		DDX_Text(pDX, 215, nameText);
 		// Caps the name at 20 characters. On load this limits the edit control, and on save it
 		// fails validation when the text is longer.
-		DDV_MaxChars(pDX, (be*)nameText, 20);
+		DDV_MaxChars(pDX, nameText, 20);
 	}
 
 	internal unsafe static AFX_MSGMAP* DlgDevInfoGetMessageMap(CDlgDevInfo* pThis)
@@ -907,9 +899,7 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int SysSettingsGetFlag2(CSysSettings* pThis)
 	{
-		int flags = *(int*)((nint)pThis + 36);
-		int shifted = flags >> 2;
-		return shifted & 1;
+		return *(int*)((nint)pThis + 36) >> 2 & 1;
 	}
 
 	internal unsafe static int DevInfoGetValue(CDevInfo* pThis)
@@ -1108,7 +1098,7 @@ internal partial class Module1
 	{
 		if (nIDEvent == 100)
 		{
-			*(int*)((nint)pThis + 124) = *(int*)((nint)pThis + 124) + -1;
+			*(int*)((nint)pThis + 124) -= 1;
 			if (*(int*)((nint)pThis + 124) == 0 || *(byte*)((nint)pThis + 164) != 0)
 			{
 				PostMessageW(*(int*)((nint)pThis + 32), 16u, 0u, 0);
