@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Threading;
 using ATL;
@@ -9,7 +11,7 @@ using c;
 
 internal partial class Module1
 {
-	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool IsSafeForManagedCode()
 	{
 		// Returns false only inside DllMain for reasons 0 or 1 (process detach or attach) while
@@ -27,7 +29,7 @@ internal partial class Module1
 		return 0;
 	}
 
-	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool NeedsInitialization()
 	{
 		// True when bhk() holds and ij is unset, or when bhl() holds, im is unset and native
@@ -76,7 +78,7 @@ internal partial class Module1
 		bhn();
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static void InitializeUninitializer(LanguageSupport* pThis)
 	{
 		SetHandleTarget((h*)pThis, "The C++ module failed to load during registration for the unload events.\n");
@@ -111,8 +113,8 @@ internal partial class Module1
 	/// Runs on the domain's unload event. Exchange on hp lets only the first call get past the
 	/// guard, and the ia check skips modules that never entered startup.
 	/// </summary>
-	[System.Runtime.ConstrainedExecution.PrePrepareMethod]
-	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
+	[PrePrepareMethod]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal unsafe static void OnDomainUnload(object source, EventArgs arguments)
 	{
 		if (ia != 0 && Interlocked.Exchange(ref hp, 1) == 0)
@@ -132,8 +134,8 @@ internal partial class Module1
 	/// Undoes the io increment after a failed start. Any exception thrown during cleanup goes to
 	/// cxb together with the original exception, which is null for non-CLS throws.
 	/// </summary>
-	[System.Diagnostics.DebuggerStepThrough]
-	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
+	[DebuggerStepThrough]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal unsafe static void CleanupAfterFailedInit(LanguageSupport* pThis, Exception innerException)
 	{
 		try
@@ -155,8 +157,8 @@ internal partial class Module1
 		}
 	}
 
-	[System.Runtime.ConstrainedExecution.ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.Success)]
-	[System.Diagnostics.DebuggerStepThrough]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[DebuggerStepThrough]
 	internal unsafe static void InitializeModule(LanguageSupport* pThis)
 	{
 		bool flag = false;
@@ -210,7 +212,7 @@ internal partial class Module1
 	/// Puts a new GCHandle, with no target yet, into the first 4 bytes of pThis. Every
 	/// ConstructHandle needs exactly one DestroyHandle. Set and Get need a live handle.
 	/// </summary>
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static h* ConstructHandle(h* pThis)
 	{
 		IntPtr handlePtr = (IntPtr)GCHandle.Alloc(null);
@@ -218,7 +220,7 @@ internal partial class Module1
 		return pThis;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static void DestroyHandle(h* pThis)
 	{
 		IntPtr handlePtr = new IntPtr(*(int*)pThis);
@@ -226,7 +228,7 @@ internal partial class Module1
 		*(int*)pThis = 0;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static h* SetHandleTarget(h* pThis, string t)
 	{
 		IntPtr handlePtr = new IntPtr(*(int*)pThis);
@@ -241,7 +243,7 @@ internal partial class Module1
 		return (string)((GCHandle)handlePtr).Target;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static ValueType GetLockHandle()
 	{
 		if (iz != null)
@@ -252,14 +254,14 @@ internal partial class Module1
 		return null;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
-	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	[DebuggerStepThrough]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasLock()
 	{
 		return bir() != null;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static void AddLockRef()
 	{
 		if (!HasLock())
@@ -274,8 +276,8 @@ internal partial class Module1
 		ja++;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
-	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	[DebuggerStepThrough]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool EnterLock()
 	{
 		bool flag = false;
@@ -287,8 +289,8 @@ internal partial class Module1
 		return flag;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
-	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	[DebuggerStepThrough]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ExitLock()
 	{
 		bool flag = false;
@@ -300,15 +302,15 @@ internal partial class Module1
 		return flag;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
-	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	[DebuggerStepThrough]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool InitializeLock()
 	{
 		AddLockRef();
 		return HasLock();
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static void ReleaseLockRef()
 	{
 		// bis runs when the last reference is released. Each AddLockRef needs exactly one release.
@@ -323,7 +325,7 @@ internal partial class Module1
 	/// Allocates 128 bytes, which holds 128 / 4 = 32 four-byte entries, so the size is 32. Begin
 	/// equal to end means the exit list is empty. Returns 0 when the lock cannot be set up.
 	/// </summary>
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_m()
 	{
 		int result = 0;
@@ -338,7 +340,7 @@ internal partial class Module1
 		return result;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static int _initatexit_app_domain()
 	{
 		if (InitializeLock())
@@ -351,7 +353,7 @@ internal partial class Module1
 		return 1;
 	}
 
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal static ModuleHandle GetThisModuleHandle()
 	{
 		return typeof(ThisModule).Module.ModuleHandle;
@@ -361,7 +363,7 @@ internal partial class Module1
 	/// The argument is a metadata token, not an address. It is resolved against this module to get
 	/// the callable entry point.
 	/// </summary>
-	[System.Diagnostics.DebuggerStepThrough]
+	[DebuggerStepThrough]
 	internal unsafe static delegate*<void*> ResolveMethodPointer(delegate*<void*> methodToken)
 	{
 		IntPtr functionPtr = GetThisModuleHandle().ResolveMethodHandle((int)(IntPtr)methodToken).GetFunctionPointer();
@@ -798,7 +800,7 @@ internal partial class Module1
 		cxp((CDialog*)pThis);
 	}
 
-	[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool StringsDiffer(be* str1, be* str2)
 	{
 		return ddi(str1, dcn((bq*)str2)) != 0;
