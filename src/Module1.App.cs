@@ -157,8 +157,8 @@ internal partial class Module1
 		ListCtrlSetExtendedStyle((CListCtrl*)((nint)pThis + 116), 0x20u);
 		foreach (string period in Periods) fixed (char* text = period) ComboBoxAddString((CComboBox*)((nint)pThis + 536), text);
 		foreach (string type in EventTypes) fixed (char* text = type) ComboBoxAddString((CComboBox*)((nint)pThis + 620), text);
-		DlgListEventResetFirstCombo(pThis);
-		DlgListEventResetSecondCombo(pThis);
+		DlgListEventResetPeriodCombo(pThis);
+		DlgListEventResetTypeCombo(pThis);
 		SetWindowText(*(int*)((nint)pThis + 232), DateTime.Today.ToString("yyyy-MM-dd"));
 		SetWindowText(*(int*)((nint)pThis + 316), "00:00:00");
 		SetWindowText(*(int*)((nint)pThis + 400), DateTime.Today.ToString("yyyy-MM-dd"));

@@ -35,10 +35,10 @@ internal partial class Module1
 		ResetEnteredCount();
 		ResetUninitializedFlag();
 		ResetInitializedFlag();
-		ResetFirstProgressState();
-		ResetSecondProgressState();
-		ResetThirdProgressState();
-		ResetFourthProgressState();
+		ResetVtableProgressState();
+		ResetNativeProgressState();
+		ResetProcessProgressState();
+		ResetAppDomainProgressState();
 		RunStep(pThis, ref id, "during vtable initialization", &InitializeVtables);
 		InitializeDefaultAppDomain(pThis);
 		if (NeedsInitialization())

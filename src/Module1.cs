@@ -52,22 +52,22 @@ internal partial class Module1
 		hv = false;
 	}
 
-	internal unsafe static void ResetFirstProgressState()
+	internal unsafe static void ResetVtableProgressState()
 	{
 		id = Progress.State.NotStarted;
 	}
 
-	internal unsafe static void ResetSecondProgressState()
+	internal unsafe static void ResetNativeProgressState()
 	{
 		hy = Progress.State.NotStarted;
 	}
 
-	internal unsafe static void ResetThirdProgressState()
+	internal unsafe static void ResetProcessProgressState()
 	{
 		ih = Progress.State.NotStarted;
 	}
 
-	internal unsafe static void ResetFourthProgressState()
+	internal unsafe static void ResetAppDomainProgressState()
 	{
 		ht = Progress.State.NotStarted;
 	}
@@ -405,12 +405,12 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Kinds 0 and 1 swap the values passed for the two pages. Other kinds return without change,
+	/// Tabs 0 and 1 swap the values passed for the two pages. Other tabs return without change,
 	/// and pages with a zero handle are skipped.
 	/// </summary>
-	internal unsafe static void CtrlPanel1ShowPage(CCtrlPanel1* pThis, int iKind)
+	internal unsafe static void CtrlPanel1ShowPage(CCtrlPanel1* pThis, int nTab)
 	{
-		if (iKind == 0)
+		if (nTab == 0)
 		{
 			uint firstPage;
 			if ((firstPage = (uint)(*(int*)((nint)pThis + 21432))) != 0)
@@ -425,7 +425,7 @@ internal partial class Module1
 		}
 		else
 		{
-			if (iKind != 1)
+			if (nTab != 1)
 			{
 				return;
 			}
@@ -601,9 +601,9 @@ internal partial class Module1
 	{
 		// TCM_GETCURSEL returns -1 when no tab is selected. ShowPage then changes nothing, but -1
 		// is still stored.
-		int kind = SendMessageW(*(int*)((nint)pThis + 21352), 4875u, 0u, 0);
-		*(int*)((nint)pThis + 21440) = kind;
-		CtrlPanel1ShowPage(pThis, kind);
+		int tab = SendMessageW(*(int*)((nint)pThis + 21352), 4875u, 0u, 0);
+		*(int*)((nint)pThis + 21440) = tab;
+		CtrlPanel1ShowPage(pThis, tab);
 		*pResult = 0;
 	}
 
@@ -1182,13 +1182,13 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void DlgListEventResetSecondCombo(CDlgListEvent* pThis)
+	internal unsafe static void DlgListEventResetTypeCombo(CDlgListEvent* pThis)
 	{
 		// CB_SETCURSEL with 0 selects the first entry.
 		SendMessageW(*(int*)((nint)pThis + 652), 334u, 0u, 0);
 	}
 
-	internal unsafe static void DlgListEventResetFirstCombo(CDlgListEvent* pThis)
+	internal unsafe static void DlgListEventResetPeriodCombo(CDlgListEvent* pThis)
 	{
 		SendMessageW(*(int*)((nint)pThis + 568), 334u, 0u, 0);
 	}
