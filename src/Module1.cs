@@ -448,13 +448,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// 8600 + 420 = 9020, so this reads this button's own state. When it is nonzero, the other
-	/// three buttons' states are cleared and the layout switches to 2x2 with 4 cells. When it is
-	/// zero, it is set back to 1 and nothing else changes.
+	/// Reads this button's own state (+420). When it is nonzero, the other three buttons' states are
+	/// cleared and the layout switches to 2x2 with 4 cells. When it is zero, it is set back to 1 and
+	/// nothing else changes.
 	/// </summary>
 	internal unsafe static void CtrlPanel1OnSplit4(CCtrlPanel1* pThis)
 	{
-		if (*(int*)((nint)pThis + 9020) != 0)
+		if (*(int*)((nint)pThis + 8600 + 420) != 0)
 		{
 			if (*(int*)((nint)pThis + 10720 + 132) != 0)
 			{
@@ -490,11 +490,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same rule as the 4-split handler. 10720 + 420 = 11140, and the mode is 3x2 with 6 cells.
+	/// Same rule as the 4-split handler, and the mode is 3x2 with 6 cells.
 	/// </summary>
 	internal unsafe static void CtrlPanel1OnSplit6(CCtrlPanel1* pThis)
 	{
-		if (*(int*)((nint)pThis + 11140) != 0)
+		if (*(int*)((nint)pThis + 10720 + 420) != 0)
 		{
 			if (*(int*)((nint)pThis + 8600 + 132) != 0)
 			{
@@ -526,11 +526,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same rule. 12840 + 420 = 13260, and the mode is 3x3 with 9 cells.
+	/// Same rule, and the mode is 3x3 with 9 cells.
 	/// </summary>
 	internal unsafe static void CtrlPanel1OnSplit9(CCtrlPanel1* pThis)
 	{
-		if (*(int*)((nint)pThis + 13260) != 0)
+		if (*(int*)((nint)pThis + 12840 + 420) != 0)
 		{
 			if (*(int*)((nint)pThis + 8600 + 132) != 0)
 			{
@@ -562,11 +562,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same rule. 14960 + 420 = 15380, and the mode is 4x4 with 16 cells.
+	/// Same rule, and the mode is 4x4 with 16 cells.
 	/// </summary>
 	internal unsafe static void CtrlPanel1OnSplit16(CCtrlPanel1* pThis)
 	{
-		if (*(int*)((nint)pThis + 15380) != 0)
+		if (*(int*)((nint)pThis + 14960 + 420) != 0)
 		{
 			if (*(int*)((nint)pThis + 8600 + 132) != 0)
 			{
